@@ -279,10 +279,12 @@ namespace PCSharpIDE
 			// menuItem1
 			// 
 			this.menuItem1.Text = "Add";
+			this.menuItem1.Click += new System.EventHandler(this.MainMenu_Project_AddTarget_Click);
 			// 
 			// menuItem2
 			// 
 			this.menuItem2.Text = "Delete";
+			this.menuItem2.Click += new System.EventHandler(this.MainMenu_Project_DeleteSelected_Click);
 			// 
 			// Tab_Output
 			// 
@@ -495,7 +497,7 @@ namespace PCSharpIDE
 			TreeNode node = treeView1.SelectedNode;
 			if (node == null) return;
 			TreeNode parent = node.Parent;
-			if ((parent != null) && (parent.Parent == node_Targets)){
+			if (parent is FileSet){
 				if (Windows.ContainsKey(node.Tag)) {
 					((Form)Windows[node.Tag]).Show();
 					return;

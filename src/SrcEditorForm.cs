@@ -446,6 +446,7 @@ namespace PCSharpIDE
 			// toolBar1
 			// 
 			this.toolBar1.BackColor = System.Drawing.Color.White;
+			this.toolBar1.Dock = System.Windows.Forms.DockStyle.Bottom;
 			this.toolBar1.Buttons.Add(this.toolBarButton2);
 			this.toolBar1.Buttons.Add(this.toolBarButton3);
 			this.toolBar1.ImageList = this.imageList1;
