@@ -34,10 +34,11 @@ namespace OpenNETCF.WinAPI
 
 		/// <summary>
 		/// Starts app with args and returns its handle; throws when it cannot start.
+		/// The device's backslashes become slashes, since Mono reads a backslash in args as an escape.
 		/// </summary>
 		public static IntPtr CreateProcess(string app, string args)
 		{
-			ProcessStartInfo info = new ProcessStartInfo(app.Replace('\\', '/'), args);
+			ProcessStartInfo info = new ProcessStartInfo(app.Replace('\\', '/'), args.Replace('\\', '/'));
 			info.UseShellExecute = false;
 			Process p = Process.Start(info);
 			IntPtr handle = new IntPtr(p.Id);
