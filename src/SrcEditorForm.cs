@@ -510,6 +510,11 @@ namespace PCSharpIDE
 			this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.SrcEditorForm_MouseMove);
 
 		}
+		// Arrows and Tab are the editor's own keys; Mono would move the focus to the toolbar
+		protected override bool ProcessDialogKey(Keys keyData)
+		{
+			return false;
+		}
 		public static IntPtr GetHWnd(Control ctrl)
 		{
 			IntPtr hWndCapture = GetCapture();
@@ -1084,7 +1089,7 @@ namespace PCSharpIDE
 
 		private void SrcEditorForm_MouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			if (selStartC == -1)
+			if (selStartC == -1 || e.Button != MouseButtons.Left)
 				return;
 			this.f = true;
 			this.caretR = e.Y/this.fontHeight+startR;
@@ -1133,6 +1138,8 @@ namespace PCSharpIDE
 
 		private void SrcEditorForm_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
+			// only the left button selects (the device had no other, and no hovering)
+			if (e.Button != MouseButtons.Left) return;
 			this.f = true;
 			this.caretR = e.Y/this.fontHeight+startR;
 			if (this.caretR >= this.buffer.Count) this.caretR = this.buffer.Count-1;
@@ -1155,7 +1162,7 @@ namespace PCSharpIDE
 
 		private void SrcEditorForm_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-            if (selStartC == -1)
+            if (selStartC == -1 || e.Button != MouseButtons.Left)
                 return;
 			this.f = true;
 			this.caretR = e.Y/this.fontHeight;
