@@ -53,14 +53,14 @@ namespace PCSharpIDE
 			// button1
 			// 
 			this.button1.Location = new System.Drawing.Point(15, 45);
-			this.button1.Size = new System.Drawing.Size(60, 20);
+			this.button1.Size = new System.Drawing.Size(60, 23);
 			this.button1.Text = "Add";
 			this.button1.Click += new System.EventHandler(this.button1_Click);
 			// 
 			// button2
 			// 
 			this.button2.Location = new System.Drawing.Point(85, 45);
-			this.button2.Size = new System.Drawing.Size(60, 20);
+			this.button2.Size = new System.Drawing.Size(60, 23);
 			this.button2.Text = "Delete";
 			this.button2.Click += new System.EventHandler(this.button2_Click);
 			// 

@@ -180,21 +180,21 @@ namespace PCSharpIDE
 			// button3
 			// 
 			this.button3.Location = new System.Drawing.Point(155, 90);
-			this.button3.Size = new System.Drawing.Size(60, 20);
+			this.button3.Size = new System.Drawing.Size(60, 23);
 			this.button3.Text = "Edit";
 			this.button3.Click += new System.EventHandler(this.button3_Click);
 			// 
 			// button2
 			// 
 			this.button2.Location = new System.Drawing.Point(85, 90);
-			this.button2.Size = new System.Drawing.Size(60, 20);
+			this.button2.Size = new System.Drawing.Size(60, 23);
 			this.button2.Text = "Delete";
 			this.button2.Click += new System.EventHandler(this.button2_Click);
 			// 
 			// button1
 			// 
 			this.button1.Location = new System.Drawing.Point(15, 90);
-			this.button1.Size = new System.Drawing.Size(60, 20);
+			this.button1.Size = new System.Drawing.Size(60, 23);
 			this.button1.Text = "Add";
 			this.button1.Click += new System.EventHandler(this.button1_Click);
 			// 
