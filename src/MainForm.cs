@@ -576,7 +576,7 @@ namespace PCSharpIDE
 		public void menuItem10_Click(Object sender, System.EventArgs e){
 			String text = ((MenuItem)sender).Text;
 			((Form)Windows[text]).Show();
-			
+			((Form)Windows[text]).Activate(); // Mono's Show leaves a shown window where it is
 		}
 
 		private void MainMenu_Windows_Popup(object sender, System.EventArgs e)
