@@ -9,20 +9,14 @@ namespace PCSharpIDE.Tests
 	/// <summary>
 	/// Build and Run, through the device shell and build tool stand-ins found on PATH.
 	/// </summary>
-	public class BuildTests : IDisposable
+	public class BuildTests : InTempDir
 	{
-		readonly string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 		MainForm main;
 
-		public BuildTests()
-		{
-			Directory.CreateDirectory(dir);
-		}
-
-		public void Dispose()
+		public override void Dispose()
 		{
 			if (main != null) main.Dispose();
-			Directory.Delete(dir, true);
+			base.Dispose();
 		}
 
 		/// <summary>
@@ -31,15 +25,14 @@ namespace PCSharpIDE.Tests
 		/// </summary>
 		void Start(string defaultTarget, params string[] sources)
 		{
-			File.WriteAllText(Path.Combine(dir, "a.cs"),
+			Write("a.cs",
 				"class A { static void Main() { System.IO.File.WriteAllText(B.File, \"ran\"); } }");
 			string includes = "";
 			for (int i = 0; i < sources.Length; i++) {
-				File.WriteAllText(Path.Combine(dir, "b" + i + ".cs"), sources[i]);
+				Write("b" + i + ".cs", sources[i]);
 				includes += "<include name=\"${out}/b" + i + ".cs\" />";
 			}
-			string project = Path.Combine(dir, "p.csant");
-			File.WriteAllText(project,
+			main = UI.Start(Write("p.csant",
 				"<project name=\"hello\" default=\"" + defaultTarget + "\">" +
 				"<property name=\"out\" value=\"" + dir + "\" />" +
 				"<target name=\"build\">" +
@@ -47,8 +40,7 @@ namespace PCSharpIDE.Tests
 				"<compile output=\"${out}/hello.exe\">" +
 				"<fileset><include name=\"${out}/a.cs\" />" + includes + "</fileset>" +
 				"<arg value=\"-target:exe\" />" +
-				"</compile></target></project>");
-			main = UI.Start(project);
+				"</compile></target></project>"));
 		}
 
 		string Output { get { return UI.Get<TextBox>(main, "textBox1").Text; } }
@@ -59,7 +51,7 @@ namespace PCSharpIDE.Tests
 		public void Build_RunsTheBuildToolAndShowsItsOutput()
 		{
 			Start("build", B.Replace("{0}", dir));
-			File.WriteAllText(Path.Combine(dir, "old.exe"), "");
+			Write("old.exe", "");
 			UI.Call(main, "MainMenu_Project_Build_Click");
 			Assert.Equal(1, UI.Get<TabControl>(main, "tabControl1").SelectedIndex);
 			Assert.StartsWith("Build started...", Output);

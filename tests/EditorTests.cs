@@ -10,21 +10,15 @@ namespace PCSharpIDE.Tests
 	/// <summary>
 	/// The source editor's jobs, with editor windows opened from the main window.
 	/// </summary>
-	public class EditorTests : IDisposable
+	public class EditorTests : InTempDir
 	{
-		readonly string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 		readonly MainForm main = UI.Start();
 		SrcEditorForm editor;
 
-		public EditorTests()
-		{
-			Directory.CreateDirectory(dir);
-		}
-
-		public void Dispose()
+		public override void Dispose()
 		{
 			foreach (Form f in new ArrayList(main.Windows.Values)) f.Dispose();
-			Directory.Delete(dir, true);
+			base.Dispose();
 		}
 
 		/// <summary>
@@ -52,10 +46,10 @@ namespace PCSharpIDE.Tests
 
 		string Text()
 		{
-			string ret = "";
+			ArrayList lines = new ArrayList();
 			foreach (SrcEditorForm.line l in editor.buffer)
-				ret += (ret == "" && l == editor.buffer[0] ? "" : "\n") + new string(l.data, 0, l.len);
-			return ret;
+				lines.Add(new string(l.data, 0, l.len));
+			return string.Join("\n", (string[])lines.ToArray(typeof(string)));
 		}
 
 		string Caret { get { return UI.Get<MenuItem>(editor, "menuItem1").Text; } }
@@ -74,13 +68,6 @@ namespace PCSharpIDE.Tests
 			float w = UI.Get<float>(editor, "w"), s = UI.Get<float>(editor, "s");
 			int h = UI.Get<int>(editor, "fontHeight");
 			return new MouseEventArgs(MouseButtons.Left, 1, (int)(s + c * w), r * h + 1, 0);
-		}
-
-		string Write(string name, string text)
-		{
-			string path = Path.Combine(dir, name);
-			File.WriteAllText(path, text);
-			return path;
 		}
 
 		[Fact]

@@ -9,7 +9,7 @@ namespace PCSharpIDE.Tests
 	/// <summary>
 	/// The main window's project jobs: start, new, load, save, exit, add and edit.
 	/// </summary>
-	public class ProjectTests : IDisposable
+	public class ProjectTests : InTempDir
 	{
 		public const string Sample =
 			"<project name=\"hello\" default=\"build\">" +
@@ -23,25 +23,12 @@ namespace PCSharpIDE.Tests
 			"</target>" +
 			"</project>";
 
-		readonly string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 		MainForm main;
 
-		public ProjectTests()
-		{
-			Directory.CreateDirectory(dir);
-		}
-
-		public void Dispose()
+		public override void Dispose()
 		{
 			if (main != null) main.Dispose();
-			Directory.Delete(dir, true);
-		}
-
-		string Write(string name, string text)
-		{
-			string path = Path.Combine(dir, name);
-			File.WriteAllText(path, text);
-			return path;
+			base.Dispose();
 		}
 
 		TreeView Tree { get { return UI.Get<TreeView>(main, "treeView1"); } }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
@@ -91,6 +92,31 @@ namespace PCSharpIDE.Tests
 			main.filename = project;
 			main.Show();
 			return main;
+		}
+	}
+
+	/// <summary>
+	/// A test with a fresh folder of its own, deleted after it.
+	/// </summary>
+	public abstract class InTempDir : IDisposable
+	{
+		protected readonly string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+
+		protected InTempDir()
+		{
+			Directory.CreateDirectory(dir);
+		}
+
+		public virtual void Dispose()
+		{
+			Directory.Delete(dir, true);
+		}
+
+		protected string Write(string name, string text)
+		{
+			string path = Path.Combine(dir, name);
+			File.WriteAllText(path, text);
+			return path;
 		}
 	}
 }
