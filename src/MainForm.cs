@@ -433,12 +433,7 @@ namespace PCSharpIDE
 			}
 			else if (node.Parent is FileSet)
 			{					// For file nodes - edit text
-				SrcEditorForm srced = new SrcEditorForm();
-				srced.mainform = this;
-				srced.Show();
-				srced.LoadFile(node.Text);
-				Windows.Add(node.Text,srced);
-				UpdateWindowsMenu(); 
+				menuItem5_Click(sender, e);
 			}
 			changed = true;
 		}
@@ -500,6 +495,7 @@ namespace PCSharpIDE
 			if (parent is FileSet){
 				if (Windows.ContainsKey(node.Tag)) {
 					((Form)Windows[node.Tag]).Show();
+					((Form)Windows[node.Tag]).Activate();
 					return;
 				}
 				SrcEditorForm srced = new SrcEditorForm();
@@ -602,6 +598,7 @@ namespace PCSharpIDE
 			
 			if (Windows.ContainsKey(file.Filename)) {
 				((Form)Windows[file.Filename]).Show();
+				((Form)Windows[file.Filename]).Activate();
 				return;
 			}
 			

@@ -495,6 +495,7 @@ namespace PCSharpIDE
 			// 
 			this.ContextMenu = this.contextMenu1;
 			this.Controls.Add(this.toolBar1);
+			this.KeyPreview = true; // Mono's toolbar keeps the focus after a click
 			this.Menu = this.mainMenu1;
 			this.Text = "SrcEditorForm";
 			this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.SrcEditorForm_KeyDown);

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -36,12 +37,24 @@ namespace PCSharpIDE.Tests
 		{
 			foreach (char c in text)
 				if (c == '\n') Key(Keys.Enter);
-				else UI.Call(editor, "SrcEditorForm_KeyPress", new KeyPressEventArgs(c));
+				else Send(0x102, c); // WM_CHAR
 		}
 
 		void Key(Keys key)
 		{
-			UI.Call(editor, "SrcEditorForm_KeyDown", new KeyEventArgs(key));
+			Send(0x100, (int)key); // WM_KEYDOWN
+		}
+
+		/// <summary>
+		/// Delivers a key message as Mono's message loop does to the focused control: the
+		/// toolbar, which keeps the focus once it has been clicked.
+		/// </summary>
+		void Send(int msg, int key)
+		{
+			ToolBar bar = UI.Get<ToolBar>(editor, "toolBar1");
+			Message m = Message.Create(bar.Handle, msg, (IntPtr)key, IntPtr.Zero);
+			if (!bar.PreProcessMessage(ref m))
+				typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(bar, new object[] { m });
 		}
 
 		string Text()
@@ -159,17 +172,8 @@ namespace PCSharpIDE.Tests
 			UI.Call(editor, "toolBar1_ButtonClick", new ToolBarButtonClickEventArgs(UI.Get<ToolBarButton>(editor, "toolBarButton2")));
 			Assert.Equal("1:1", Caret);
 			Key(Keys.End);
-			Assert.Equal("1:19", Caret);
-		}
-
-		[Fact]
-		public void ArrowsAndTab_StayWithTheEditorInsteadOfMovingTheFocus()
-		{
-			NewFile();
-			foreach (Keys key in new[] { Keys.Left, Keys.Down, Keys.Tab }) {
-				Message m = Message.Create(editor.Handle, 0x100, (IntPtr)key, IntPtr.Zero);
-				Assert.False(editor.PreProcessMessage(ref m));
-			}
+			Type(";");
+			Assert.Equal("class A {    nt x;;", Text());
 		}
 
 		[Fact]

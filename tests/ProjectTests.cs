@@ -289,7 +289,7 @@ namespace PCSharpIDE.Tests
 		}
 
 		[Fact]
-		public void EditSelected_AFileOpensItInTheEditor()
+		public void EditSelected_AFileOpensItInTheEditorOnce()
 		{
 			string src = Write("a.cs", "class A {}");
 			main = UI.Start();
@@ -300,6 +300,8 @@ namespace PCSharpIDE.Tests
 			((FileSet)compile.Nodes[0]).AddFile(src);
 			Select(compile.Nodes[0].Nodes[0]);
 			UI.Call(main, "MainMenu_Project_EditSelected_Click");
+			UI.Call(main, "MainMenu_Project_EditSelected_Click");
+			Assert.Equal(2, main.Windows.Count);
 			SrcEditorForm editor = (SrcEditorForm)main.Windows[src];
 			Assert.Equal("class A {}", new string(((SrcEditorForm.line)editor.buffer[0]).data, 0, 10));
 			editor.Dispose();
