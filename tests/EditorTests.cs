@@ -172,6 +172,7 @@ namespace PCSharpIDE.Tests
 			UI.Call(editor, "toolBar1_ButtonClick", new ToolBarButtonClickEventArgs(UI.Get<ToolBarButton>(editor, "toolBarButton2")));
 			Assert.Equal("1:1", Caret);
 			Key(Keys.End);
+			Assert.Equal("1:19", Caret);
 			Type(";");
 			Assert.Equal("class A {    nt x;;", Text());
 		}
