@@ -142,6 +142,7 @@ namespace PCSharpIDE
 			if (Edit_Output.Text == "" && !IsNew)
 			{
 				e.Cancel = true;
+				return;
 			}
 			ainfo.Args["output"] = Edit_Output.Text;
 			ainfo.CArgs.Clear();

@@ -94,6 +94,7 @@ namespace PCSharpIDE
 			if (Edit_File.Text == "" && !IsNew)
 			{
 				e.Cancel = true;
+				return;
 			}
 			ainfo.Args["file"] = Edit_File.Text;
 			ainfo.UpdateText();

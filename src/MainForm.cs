@@ -656,6 +656,7 @@ namespace PCSharpIDE
 				if ((res = MessageBox.Show("Save changes?", this.filename, MessageBoxButtons.YesNoCancel,
 					MessageBoxIcon.Question, MessageBoxDefaultButton.Button1))== DialogResult.Yes) {
 					MainMenu_File_SaveProject_Click(null, null);
+					e.Cancel = changed;
 					return;
 				}
 				
@@ -674,6 +675,7 @@ namespace PCSharpIDE
 				if ((res = MessageBox.Show("Save changes?", this.filename, MessageBoxButtons.YesNoCancel,
 					MessageBoxIcon.Question, MessageBoxDefaultButton.Button1))== DialogResult.Yes) {
 					MainMenu_File_SaveProject_Click(null, null);
+					if (changed) return;
 				}
 				
 				

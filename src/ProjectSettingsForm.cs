@@ -252,7 +252,7 @@ namespace PCSharpIDE
 		{
 
 			// For an existing project, a blank name cancels the close and keeps the dialog open.
-			if (Edit_PrjName.Text == "" && !IsNew) e.Cancel = true;
+			if (Edit_PrjName.Text == "" && !IsNew) { e.Cancel = true; return; }
 
 			mainform.pinfo.Name = Edit_PrjName.Text;
 			mainform.pinfo.DefaultTarget = (TargetInfo)Combo_DefTarget.SelectedItem;

@@ -565,17 +565,21 @@ namespace PCSharpIDE
 			{
 				if (filename==null)
 					return;
-				FileStream f = new FileStream(filename, FileMode.Create, FileAccess.ReadWrite);
-				StreamWriter sw = new StreamWriter(f);
-				foreach(line i in this.buffer)
+				using (FileStream f = new FileStream(filename, FileMode.Create, FileAccess.ReadWrite))
 				{
-					sw.WriteLine(i.data,0,i.len);
+					StreamWriter sw = new StreamWriter(f);
+					foreach(line i in this.buffer)
+					{
+						sw.WriteLine(i.data,0,i.len);
+					}
+					sw.Flush();
 				}
-				sw.Flush();
-				f.Close();
 				changed = false;
 			}
-			catch(Exception){}
+			catch(Exception y)
+			{
+				MessageBox.Show( y.Message, filename );
+			}
 		}
 		private void SrcEditorForm_Load(object sender, System.EventArgs e)
 		{
@@ -591,6 +595,7 @@ namespace PCSharpIDE
 			this.fontHeight = (int)g.MeasureString("ab",this.drawFont).Height;
 			this.maxC = (int)((this.ClientSize.Width-3)/w);
 			this.maxR = (int)(this.ClientSize.Height/fontHeight)+1;
+			g.Dispose();
 			CreateCaret(GetHWnd(this),IntPtr.Zero,2,fontHeight);
 			SetCaretPos(this.ClientRectangle.Left,this.ClientRectangle.Top + 2);
 			ShowCaret(GetHWnd(this));
@@ -636,8 +641,9 @@ namespace PCSharpIDE
 					if (l2 >= startC)
 					{
 						if (l2 > maxC + startC) l2 = maxC + startC + 1;
-						g.DrawString(new String(l.data,l1,l2-l1),drawFont,
-							new SolidBrush((Color)l.reg_color[j]),(l1-startC)*w,(i-startR)*fontHeight);
+						using (Brush b = new SolidBrush((Color)l.reg_color[j]))
+							g.DrawString(new String(l.data,l1,l2-l1),drawFont,
+								b,(l1-startC)*w,(i-startR)*fontHeight);
 					}
 				}
 			}
@@ -657,7 +663,7 @@ namespace PCSharpIDE
 			g.DrawLine(pen,2,y,15,y);
 
 			pen.Dispose();
-			g.Dispose();
+			br.Dispose();
 		}
 		private void AdjustStart()
 		{
@@ -726,6 +732,8 @@ namespace PCSharpIDE
 						for(j=(((line)this.buffer[caretR]).len++); j>caretC; j--)
 							l.data[j]=l.data[j-1];
 					}
+					else if (caretC == l.len)
+						l.len++;
 					l.data[caretC++] = e.KeyChar;
 					if (caretC == startC + maxC)
 					{
@@ -1256,6 +1264,7 @@ namespace PCSharpIDE
 			dlg.filetypes[2].mask = new String[1]{"*.*"};
 			dlg.Mode = FileChooseForm.FileChooseMode.fcmSaveAs;
 			dlg.ShowDialog();
+			dlg.Dispose();
 			if (dlg.Filename == null)
 				return;
 			this.mainform.Windows.Remove(this.filename);
@@ -1281,7 +1290,7 @@ namespace PCSharpIDE
 				if ((res=MessageBox.Show("Save changes?",this.filename, MessageBoxButtons.YesNoCancel,MessageBoxIcon.Question ,MessageBoxDefaultButton.Button1)) == DialogResult.Yes)
 				{
 					this.menuItem7_Click(null,null);
-					if (this.filename.StartsWith("untitled"))
+					if (this.changed)
 					{
 						e.Cancel = true;
 					}
@@ -1291,6 +1300,8 @@ namespace PCSharpIDE
 					e.Cancel = true;
 				}
 			}
+			if (e.Cancel)
+				return;
 			this.mainform.Windows.Remove(this.filename);
 			this.mainform.UpdateWindowsMenu();
 		}
@@ -1395,7 +1406,7 @@ namespace PCSharpIDE
 		{
 			String start = new String(((line)this.buffer[selStartR]).data,0,selStartC);
 			String end = new String(((line)this.buffer[selEndR]).data,selEndC,((line)this.buffer[selEndR]).len-selEndC);
-			StringReader sr = new StringReader(st);
+			StringReader sr = new StringReader(st + "\n");
 			this.buffer[selStartR] = new line(start + sr.ReadLine());
 			int loc = selStartR;
 			for(int i=selStartR+1; i<=selEndR; i++)
@@ -1409,8 +1420,8 @@ namespace PCSharpIDE
                 cnt++;
             }
             this.buffer[loc] = new line(new String(((line)this.buffer[loc]).data)+end);
-			this.caretC = this.selStartC;
-			this.caretR = this.selStartR;
+			this.caretC = ((line)this.buffer[loc]).len-end.Length;
+			this.caretR = loc;
             selStartC = -1;
 		    IsSelected = false;
 			SetCaretPos((int)((caretC-startC)*w+s),(caretR-startR)*fontHeight);
@@ -1459,7 +1470,7 @@ namespace PCSharpIDE
 				this.Invalidate();
 				return;
 			}
-			StringReader sr = new StringReader(txt);
+			StringReader sr = new StringReader(txt + "\n");
 			
 			String end = new String(((line)this.buffer[caretR]).data,caretC,((line)this.buffer[caretR]).len-caretC);
 			this.buffer[caretR] = new line(new String(((line)this.buffer[caretR]).data,0,caretC) + sr.ReadLine());

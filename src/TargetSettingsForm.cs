@@ -124,7 +124,7 @@ namespace PCSharpIDE
 			if(Edit_TrgName.Text == "" && !IsNew)
 			{
 				e.Cancel = true;
-
+				return;
 			}
 			tinfo.Name = Edit_TrgName.Text;
 

@@ -187,11 +187,11 @@ namespace PCSharpIDE.Tests
 			Assert.Equal("1:3", Caret);
 			UI.Call(editor, "menuItem3_Click");
 			Assert.False(UI.Get<MenuItem>(editor, "menuItem3").Checked);
-			Type("X");
+			Type("XY");
 			Key(Keys.Right);
 			Key(Keys.Right);
 			Key(Keys.Down);
-			Assert.Equal("abX\ndef", Text());
+			Assert.Equal("abXY\ndef", Text());
 			Assert.Equal("2:2", Caret);
 
 			UI.Call(editor, "menuItem4_Click");
@@ -224,6 +224,19 @@ namespace PCSharpIDE.Tests
 			Drag(0, 4, 0, 4);
 			UI.Call(editor, "Context_Paste_Click");
 			Assert.Equal("oreene\ntwo\nth", Text());
+		}
+
+		[Fact]
+		public void TypingAndEnter_ReplaceTheMouseSelection()
+		{
+			NewFile("hello world");
+			Drag(0, 6, 0, 11);
+			Type("XY");
+			Assert.Equal("hello XY", Text());
+			Drag(0, 1, 0, 3);
+			Key(Keys.Enter);
+			Assert.Equal("h\nlo XY", Text());
+			Assert.Equal("2:1", Caret);
 		}
 
 		[Fact]
@@ -270,10 +283,27 @@ namespace PCSharpIDE.Tests
 			UI.Call(editor, "menuItem8_Click");
 			Assert.Equal("Save changes?", asked);
 			Assert.True(editor.Visible);
+			Assert.Same(editor, main.Windows[path]);
 			UI.Answer("Yes");
 			UI.Call(editor, "menuItem8_Click");
 			Assert.Equal("zc\n", File.ReadAllText(path));
 			Assert.False(main.Windows.ContainsKey(path));
+		}
+
+		[Fact]
+		public void Close_KeepsTheEditorWhenSavingFails()
+		{
+			string path = Path.Combine(dir, "none", "d.cs");
+			NewFile("d");
+			string told = null;
+			UI.OnDialog<FileChooseForm>(f => UI.Get<TextBox>(f, "Edit_Name").Text = path);
+			UI.Answer("OK", t => told = t);
+			UI.Call(editor, "menuItem7_Click");
+			Assert.Contains("none", told);
+			UI.Answer("Yes", t => UI.Answer("OK"));
+			UI.Call(editor, "menuItem8_Click");
+			Assert.True(editor.Visible);
+			Assert.Same(editor, main.Windows[path]);
 		}
 
 		[Fact]

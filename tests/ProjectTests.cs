@@ -164,6 +164,22 @@ namespace PCSharpIDE.Tests
 		}
 
 		[Fact]
+		public void NewProjectAndExit_KeepTheProjectWhenSaveAsIsCancelled()
+		{
+			main = UI.Start();
+			UI.OnDialog<TargetSettingsForm>(f => UI.Get<TextBox>(f, "Edit_TrgName").Text = "test");
+			UI.Call(main, "MainMenu_Project_AddTarget_Click");
+			UI.Answer("Yes");
+			UI.OnDialog<FileChooseForm>(f => { });
+			UI.Call(main, "menuItem12_Click");
+			Assert.Equal("test [target]", main.pinfo.Nodes[0].Text);
+			UI.Answer("Yes");
+			UI.OnDialog<FileChooseForm>(f => { });
+			UI.Call(main, "MainMenu_File_Exit_Click");
+			Assert.True(main.Visible);
+		}
+
+		[Fact]
 		public void AddTarget_BlankCancelsAndDefaultSetsTheDefault()
 		{
 			main = UI.Start();
