@@ -481,7 +481,7 @@ namespace PCSharpIDE
 				ba.WriteLine("csant -f \"" + filename + "\" >\\temp\\aa 2>\\temp\\bb");
 			}
 			
-			int returnCode = RunAndWait("cmd.exe", @"/c \temp\cc.bat", true);
+			RunAndWait("cmd.exe", @"/c \temp\cc.bat", true);
 
 			textBox1.Text += "Build finished";
 		}

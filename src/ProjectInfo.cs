@@ -78,7 +78,7 @@ namespace PCSharpIDE
 
 			foreach(XmlElement e in el.GetElementsByTagName("target"))
 			{
-				project.Nodes.Add((TreeNode)TargetInfo.FromXml(e));
+				project.Nodes.Add(TargetInfo.FromXml(e));
 			}
 
 			string def = el.GetAttribute("default");

@@ -291,7 +291,7 @@ namespace PCSharpIDE
 						if (index == 0 || color != (Color)reg_color[index-1])
 						{
 							index++;
-							reg_start.Add((int) start);
+							reg_start.Add(start);
 							reg_color.Add(color);
 						}
 						start = i+1;
@@ -594,7 +594,7 @@ namespace PCSharpIDE
 			this.w = g.MeasureString("a",this.drawFont).Width;
 			this.fontHeight = (int)g.MeasureString("ab",this.drawFont).Height;
 			this.maxC = (int)((this.ClientSize.Width-3)/w);
-			this.maxR = (int)(this.ClientSize.Height/fontHeight)+1;
+			this.maxR = this.ClientSize.Height/fontHeight+1;
 			g.Dispose();
 			CreateCaret(GetHWnd(this),IntPtr.Zero,2,fontHeight);
 			SetCaretPos(this.ClientRectangle.Left,this.ClientRectangle.Top + 2);
@@ -655,7 +655,7 @@ namespace PCSharpIDE
 			if (ref_val >= buffer.Count) y = ClientSize.Height-2;
 			else
 			{
-				y = (int) ((float)(ref_val + 1)/ (float) buffer.Count * (float)ClientSize.Height - 1);
+				y = (int) ((float)(ref_val + 1) / buffer.Count * ClientSize.Height - 1);
 			}
 			pen.Color = Color.Red;
 			g.DrawLine(pen,this.ClientSize.Width-3,y,this.ClientSize.Width-1,y);
@@ -1104,7 +1104,7 @@ namespace PCSharpIDE
 			this.caretR = e.Y/this.fontHeight+startR;
 			if (this.caretR < 0) this.caretR = 0;
 			if (this.caretR >= this.buffer.Count) this.caretR = this.buffer.Count-1;
-			this.caretC = (int) System.Math.Round((double)((e.X-s)/w))+this.startC;
+			this.caretC = (int) System.Math.Round((e.X-s)/w)+this.startC;
 			if (this.caretC < 0) this.caretC = 0;
 			if (this.caretC > ((line)this.buffer[this.caretR]).len)
 			{
@@ -1152,7 +1152,7 @@ namespace PCSharpIDE
 			this.f = true;
 			this.caretR = e.Y/this.fontHeight+startR;
 			if (this.caretR >= this.buffer.Count) this.caretR = this.buffer.Count-1;
-			this.caretC = (int) System.Math.Round((double)((e.X-s)/w))+this.startC;
+			this.caretC = (int) System.Math.Round((e.X-s)/w)+this.startC;
 			if (this.caretC > ((line)this.buffer[this.caretR]).len)
 			{
 				this.caretC = ((line)this.buffer[caretR]).len;
@@ -1178,7 +1178,7 @@ namespace PCSharpIDE
 			if (this.caretR < 0) this.caretR = 0;
 			this.caretR += startR;
 			if (this.caretR >= this.buffer.Count) this.caretR = this.buffer.Count-1;
-			this.caretC = (int) System.Math.Round((double)((e.X-s)/w));
+			this.caretC = (int) System.Math.Round((e.X-s)/w);
 			if (this.caretC < 0) this.caretC = 0;
 			this.caretC += this.startC;
 			if (this.caretC > ((line)this.buffer[this.caretR]).len)
@@ -1279,7 +1279,7 @@ namespace PCSharpIDE
 		private void SrcEditorForm_Closed(object sender, System.EventArgs e)
 		{
 			this.inputPanel1.EnabledChanged -= new System.EventHandler(this.inputPanel1_EnabledChanged);
-			((Form) this.mainform).Show();
+			this.mainform.Show();
 		}
 
 		private void SrcEditorForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
@@ -1375,7 +1375,6 @@ namespace PCSharpIDE
 		}
 		private bool indent_if(int level, ref int i)
 		{
-			int skip = 0;
 			if (!indent1(level+1,ref i, true))
 				return false;
 			if (++i == this.buffer.Count) return false;
@@ -1383,11 +1382,9 @@ namespace PCSharpIDE
 			st = st.TrimStart("\t ".ToCharArray());
 			if (st.StartsWith("else"))
 			{
-				skip = 1;
 				String st2 = st.PadLeft(st.Length+level,' ');
 				buffer[i] = new line(st2);
-				if (skip == 1)
-					return indent1(level+1,ref i, true);
+				return indent1(level+1,ref i, true);
 			}
 			else
 			{
@@ -1413,11 +1410,9 @@ namespace PCSharpIDE
 			{
 				buffer.RemoveAt(selStartR+1);
 			}
-            int cnt = 1;
 			while((st = sr.ReadLine()) != null)
 			{
                 buffer.Insert(++loc, new line(st));
-                cnt++;
             }
             this.buffer[loc] = new line(new String(((line)this.buffer[loc]).data)+end);
 			this.caretC = ((line)this.buffer[loc]).len-end.Length;
@@ -1475,11 +1470,9 @@ namespace PCSharpIDE
 			String end = new String(((line)this.buffer[caretR]).data,caretC,((line)this.buffer[caretR]).len-caretC);
 			this.buffer[caretR] = new line(new String(((line)this.buffer[caretR]).data,0,caretC) + sr.ReadLine());
 			int loc = caretR;
-			int cnt = 1;
 			while((txt = sr.ReadLine()) != null)
 			{
 				buffer.Insert(++loc, new line(txt));
-				cnt++;
 			}
 			this.buffer[loc] = new line(new String(((line)this.buffer[loc]).data)+end);
 			this.changed = true;

@@ -9,7 +9,7 @@ using Xunit;
 namespace PCSharpIDE.Tests
 {
 	/// <summary>
-	/// The source editor's jobs, with editor windows opened from the main window.
+	/// The source editor's commands, with editor windows opened from the main window.
 	/// </summary>
 	public class EditorTests : InTempDir
 	{

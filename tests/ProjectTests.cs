@@ -7,7 +7,7 @@ using Xunit;
 namespace PCSharpIDE.Tests
 {
 	/// <summary>
-	/// The main window's project jobs: start, new, load, save, exit, add and edit.
+	/// The main window's project commands: start, new, load, save, exit, add and edit.
 	/// </summary>
 	public class ProjectTests : InTempDir
 	{
