@@ -27,8 +27,8 @@ namespace PCSharpIDE
 		private System.Windows.Forms.Label Err_Output;
 		private System.Windows.Forms.Label label2;
 		private System.Windows.Forms.TextBox Edit_Arg;
-		private System.Windows.Forms.Button button1;
-		private System.Windows.Forms.Button button2;
+		private System.Windows.Forms.Button Button_Add;
+		private System.Windows.Forms.Button Button_Delete;
 		private System.Windows.Forms.ListBox List_Args;
 
 		public CompileActionForm()
@@ -50,8 +50,8 @@ namespace PCSharpIDE
 			this.Err_Output = new System.Windows.Forms.Label();
 			this.label2 = new System.Windows.Forms.Label();
 			this.Edit_Arg = new System.Windows.Forms.TextBox();
-			this.button1 = new System.Windows.Forms.Button();
-			this.button2 = new System.Windows.Forms.Button();
+			this.Button_Add = new System.Windows.Forms.Button();
+			this.Button_Delete = new System.Windows.Forms.Button();
 			this.List_Args = new System.Windows.Forms.ListBox();
 			// 
 			// label1
@@ -92,19 +92,19 @@ namespace PCSharpIDE
 			this.Edit_Arg.Location = new System.Drawing.Point(5, 80);
 			this.Edit_Arg.Size = new System.Drawing.Size(220, 20);
 			// 
-			// button1
+			// Button_Add
 			// 
-			this.button1.Location = new System.Drawing.Point(15, 105);
-			this.button1.Size = new System.Drawing.Size(60, 23);
-			this.button1.Text = "Add";
-			this.button1.Click += new System.EventHandler(this.button1_Click);
+			this.Button_Add.Location = new System.Drawing.Point(15, 105);
+			this.Button_Add.Size = new System.Drawing.Size(60, 23);
+			this.Button_Add.Text = "Add";
+			this.Button_Add.Click += new System.EventHandler(this.Button_Add_Click);
 			// 
-			// button2
+			// Button_Delete
 			// 
-			this.button2.Location = new System.Drawing.Point(85, 105);
-			this.button2.Size = new System.Drawing.Size(60, 23);
-			this.button2.Text = "Delete";
-			this.button2.Click += new System.EventHandler(this.button2_Click);
+			this.Button_Delete.Location = new System.Drawing.Point(85, 105);
+			this.Button_Delete.Size = new System.Drawing.Size(60, 23);
+			this.Button_Delete.Text = "Delete";
+			this.Button_Delete.Click += new System.EventHandler(this.Button_Delete_Click);
 			// 
 			// List_Args
 			// 
@@ -114,8 +114,8 @@ namespace PCSharpIDE
 			// CompileActionForm
 			// 
 			this.Controls.Add(this.List_Args);
-			this.Controls.Add(this.button2);
-			this.Controls.Add(this.button1);
+			this.Controls.Add(this.Button_Delete);
+			this.Controls.Add(this.Button_Add);
 			this.Controls.Add(this.Edit_Arg);
 			this.Controls.Add(this.label2);
 			this.Controls.Add(this.Err_Output);
@@ -157,14 +157,14 @@ namespace PCSharpIDE
 			Err_Output.Visible = !IsNew && Edit_Output.Text == "";
 		}
 
-		private void button1_Click(object sender, System.EventArgs e)
+		private void Button_Add_Click(object sender, System.EventArgs e)
 		{
 			// A blank arg is ignored.
 			if (Edit_Arg.Text != "")
 				List_Args.Items.Add(Edit_Arg.Text);
 		}
 
-		private void button2_Click(object sender, System.EventArgs e)
+		private void Button_Delete_Click(object sender, System.EventArgs e)
 		{
 			if (List_Args.SelectedIndex != -1)
 				List_Args.Items.RemoveAt(List_Args.SelectedIndex);

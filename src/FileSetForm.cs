@@ -16,8 +16,8 @@ namespace PCSharpIDE
 		private System.Windows.Forms.MainMenu mainMenu1;
 		private System.Windows.Forms.Label label1;
 		private System.Windows.Forms.TextBox Edit_File;
-		private System.Windows.Forms.Button button1;
-		private System.Windows.Forms.Button button2;
+		private System.Windows.Forms.Button Button_Add;
+		private System.Windows.Forms.Button Button_Delete;
 		private System.Windows.Forms.ListBox List_Files;
 
 		public FileSetForm()
@@ -35,8 +35,8 @@ namespace PCSharpIDE
 			this.mainMenu1 = new System.Windows.Forms.MainMenu();
 			this.label1 = new System.Windows.Forms.Label();
 			this.Edit_File = new System.Windows.Forms.TextBox();
-			this.button1 = new System.Windows.Forms.Button();
-			this.button2 = new System.Windows.Forms.Button();
+			this.Button_Add = new System.Windows.Forms.Button();
+			this.Button_Delete = new System.Windows.Forms.Button();
 			this.List_Files = new System.Windows.Forms.ListBox();
 			// 
 			// label1
@@ -50,19 +50,19 @@ namespace PCSharpIDE
 			this.Edit_File.Location = new System.Drawing.Point(5, 20);
 			this.Edit_File.Size = new System.Drawing.Size(220, 20);
 			// 
-			// button1
+			// Button_Add
 			// 
-			this.button1.Location = new System.Drawing.Point(15, 45);
-			this.button1.Size = new System.Drawing.Size(60, 23);
-			this.button1.Text = "Add";
-			this.button1.Click += new System.EventHandler(this.button1_Click);
+			this.Button_Add.Location = new System.Drawing.Point(15, 45);
+			this.Button_Add.Size = new System.Drawing.Size(60, 23);
+			this.Button_Add.Text = "Add";
+			this.Button_Add.Click += new System.EventHandler(this.Button_Add_Click);
 			// 
-			// button2
+			// Button_Delete
 			// 
-			this.button2.Location = new System.Drawing.Point(85, 45);
-			this.button2.Size = new System.Drawing.Size(60, 23);
-			this.button2.Text = "Delete";
-			this.button2.Click += new System.EventHandler(this.button2_Click);
+			this.Button_Delete.Location = new System.Drawing.Point(85, 45);
+			this.Button_Delete.Size = new System.Drawing.Size(60, 23);
+			this.Button_Delete.Text = "Delete";
+			this.Button_Delete.Click += new System.EventHandler(this.Button_Delete_Click);
 			// 
 			// List_Files
 			// 
@@ -72,8 +72,8 @@ namespace PCSharpIDE
 			// FileSetForm
 			// 
 			this.Controls.Add(this.List_Files);
-			this.Controls.Add(this.button2);
-			this.Controls.Add(this.button1);
+			this.Controls.Add(this.Button_Delete);
+			this.Controls.Add(this.Button_Add);
 			this.Controls.Add(this.Edit_File);
 			this.Controls.Add(this.label1);
 			this.Menu = this.mainMenu1;
@@ -95,14 +95,14 @@ namespace PCSharpIDE
 				fileset.AddFile(s);
 		}
 
-		private void button1_Click(object sender, System.EventArgs e)
+		private void Button_Add_Click(object sender, System.EventArgs e)
 		{
 			// A blank name is ignored.
 			if (Edit_File.Text != "")
 				List_Files.Items.Add(Edit_File.Text);
 		}
 
-		private void button2_Click(object sender, System.EventArgs e)
+		private void Button_Delete_Click(object sender, System.EventArgs e)
 		{
 			if (List_Files.SelectedIndex != -1)
 				List_Files.Items.RemoveAt(List_Files.SelectedIndex);

@@ -31,25 +31,25 @@ namespace PCSharpIDE
 		private System.Windows.Forms.MenuItem menuItem4;
 		private System.Windows.Forms.MenuItem MainMenu_Project_Build;
 		private System.Windows.Forms.TextBox textBox1;
-		private System.Windows.Forms.MenuItem menuItem5;
+		private System.Windows.Forms.MenuItem MainMenu_File_OpenSelected;
 		private System.Windows.Forms.MenuItem MainMenu_File_SaveProject;
-		private System.Windows.Forms.MenuItem menuItem6;
+		private System.Windows.Forms.MenuItem MainMenu_File_LoadProject;
 		private System.Windows.Forms.MenuItem menuItem7;
-		private System.Windows.Forms.MenuItem menuItem8;
+		private System.Windows.Forms.MenuItem MainMenu_File_OpenFile;
 		private System.Windows.Forms.MenuItem menuItem9;
 		public System.Windows.Forms.MenuItem MainMenu_Windows;
 		public ProjectInfo pinfo;
 		public Hashtable Windows;
 		public String filename = null;
-		private MenuItem menuItem10;
-		private MenuItem menuItem11;
-		private MenuItem menuItem12;
+		private MenuItem MainMenu_File_SaveProjectAs;
+		private MenuItem MainMenu_File_NewFile;
+		private MenuItem MainMenu_File_NewProject;
 		private MenuItem MainMenu_Project_Run;
 		private TabPage Tab_Project;
 		private TabPage Tab_Output;
 		private MenuItem MainMenu_Project_AddAction;
-		private MenuItem menuItem13;
-		private MenuItem menuItem14;
+		private MenuItem MainMenu_Project_AddAction_Delete;
+		private MenuItem MainMenu_Project_AddAction_Compile;
 
 		private bool changed = false;
 
@@ -70,21 +70,21 @@ namespace PCSharpIDE
 		{
 			this.MainMenu = new System.Windows.Forms.MainMenu();
 			this.MainMenu_File = new System.Windows.Forms.MenuItem();
-			this.menuItem12 = new System.Windows.Forms.MenuItem();
-			this.menuItem6 = new System.Windows.Forms.MenuItem();
+			this.MainMenu_File_NewProject = new System.Windows.Forms.MenuItem();
+			this.MainMenu_File_LoadProject = new System.Windows.Forms.MenuItem();
 			this.MainMenu_File_SaveProject = new System.Windows.Forms.MenuItem();
-			this.menuItem10 = new System.Windows.Forms.MenuItem();
+			this.MainMenu_File_SaveProjectAs = new System.Windows.Forms.MenuItem();
 			this.menuItem9 = new System.Windows.Forms.MenuItem();
-			this.menuItem11 = new System.Windows.Forms.MenuItem();
-			this.menuItem8 = new System.Windows.Forms.MenuItem();
-			this.menuItem5 = new System.Windows.Forms.MenuItem();
+			this.MainMenu_File_NewFile = new System.Windows.Forms.MenuItem();
+			this.MainMenu_File_OpenFile = new System.Windows.Forms.MenuItem();
+			this.MainMenu_File_OpenSelected = new System.Windows.Forms.MenuItem();
 			this.menuItem7 = new System.Windows.Forms.MenuItem();
 			this.MainMenu_File_Exit = new System.Windows.Forms.MenuItem();
 			this.MainMenu_Project = new System.Windows.Forms.MenuItem();
 			this.MainMenu_Project_AddTarget = new System.Windows.Forms.MenuItem();
 			this.MainMenu_Project_AddAction = new System.Windows.Forms.MenuItem();
-			this.menuItem13 = new System.Windows.Forms.MenuItem();
-			this.menuItem14 = new System.Windows.Forms.MenuItem();
+			this.MainMenu_Project_AddAction_Delete = new System.Windows.Forms.MenuItem();
+			this.MainMenu_Project_AddAction_Compile = new System.Windows.Forms.MenuItem();
 			this.menuItem4 = new System.Windows.Forms.MenuItem();
 			this.MainMenu_Project_EditSelected = new System.Windows.Forms.MenuItem();
 			this.MainMenu_Project_DeleteSelected = new System.Windows.Forms.MenuItem();
@@ -110,57 +110,57 @@ namespace PCSharpIDE
 			// 
 			// MainMenu_File
 			// 
-			this.MainMenu_File.MenuItems.Add(this.menuItem12);
-			this.MainMenu_File.MenuItems.Add(this.menuItem6);
+			this.MainMenu_File.MenuItems.Add(this.MainMenu_File_NewProject);
+			this.MainMenu_File.MenuItems.Add(this.MainMenu_File_LoadProject);
 			this.MainMenu_File.MenuItems.Add(this.MainMenu_File_SaveProject);
-			this.MainMenu_File.MenuItems.Add(this.menuItem10);
+			this.MainMenu_File.MenuItems.Add(this.MainMenu_File_SaveProjectAs);
 			this.MainMenu_File.MenuItems.Add(this.menuItem9);
-			this.MainMenu_File.MenuItems.Add(this.menuItem11);
-			this.MainMenu_File.MenuItems.Add(this.menuItem8);
-			this.MainMenu_File.MenuItems.Add(this.menuItem5);
+			this.MainMenu_File.MenuItems.Add(this.MainMenu_File_NewFile);
+			this.MainMenu_File.MenuItems.Add(this.MainMenu_File_OpenFile);
+			this.MainMenu_File.MenuItems.Add(this.MainMenu_File_OpenSelected);
 			this.MainMenu_File.MenuItems.Add(this.menuItem7);
 			this.MainMenu_File.MenuItems.Add(this.MainMenu_File_Exit);
 			this.MainMenu_File.Text = "File";
 			this.MainMenu_File.Click += new System.EventHandler(this.MainMenu_File_Click);
 			// 
-			// menuItem12
+			// MainMenu_File_NewProject
 			// 
-			this.menuItem12.Text = "New Project";
-			this.menuItem12.Click += new System.EventHandler(this.menuItem12_Click);
+			this.MainMenu_File_NewProject.Text = "New Project";
+			this.MainMenu_File_NewProject.Click += new System.EventHandler(this.MainMenu_File_NewProject_Click);
 			// 
-			// menuItem6
+			// MainMenu_File_LoadProject
 			// 
-			this.menuItem6.Text = "Load Project...";
-			this.menuItem6.Click += new System.EventHandler(this.menuItem6_Click);
+			this.MainMenu_File_LoadProject.Text = "Load Project...";
+			this.MainMenu_File_LoadProject.Click += new System.EventHandler(this.MainMenu_File_LoadProject_Click);
 			// 
 			// MainMenu_File_SaveProject
 			// 
 			this.MainMenu_File_SaveProject.Text = "Save Project";
 			this.MainMenu_File_SaveProject.Click += new System.EventHandler(this.MainMenu_File_SaveProject_Click);
 			// 
-			// menuItem10
+			// MainMenu_File_SaveProjectAs
 			// 
-			this.menuItem10.Text = "Save Project As...";
-			this.menuItem10.Click += new System.EventHandler(this.menuItem10_Click_1);
+			this.MainMenu_File_SaveProjectAs.Text = "Save Project As...";
+			this.MainMenu_File_SaveProjectAs.Click += new System.EventHandler(this.MainMenu_File_SaveProjectAs_Click);
 			// 
 			// menuItem9
 			// 
 			this.menuItem9.Text = "-";
 			// 
-			// menuItem11
+			// MainMenu_File_NewFile
 			// 
-			this.menuItem11.Text = "New File";
-			this.menuItem11.Click += new System.EventHandler(this.menuItem11_Click);
+			this.MainMenu_File_NewFile.Text = "New File";
+			this.MainMenu_File_NewFile.Click += new System.EventHandler(this.MainMenu_File_NewFile_Click);
 			// 
-			// menuItem8
+			// MainMenu_File_OpenFile
 			// 
-			this.menuItem8.Text = "Open File...";
-			this.menuItem8.Click += new System.EventHandler(this.menuItem8_Click_1);
+			this.MainMenu_File_OpenFile.Text = "Open File...";
+			this.MainMenu_File_OpenFile.Click += new System.EventHandler(this.MainMenu_File_OpenFile_Click);
 			// 
-			// menuItem5
+			// MainMenu_File_OpenSelected
 			// 
-			this.menuItem5.Text = "Open Selected";
-			this.menuItem5.Click += new System.EventHandler(this.menuItem5_Click);
+			this.MainMenu_File_OpenSelected.Text = "Open Selected";
+			this.MainMenu_File_OpenSelected.Click += new System.EventHandler(this.MainMenu_File_OpenSelected_Click);
 			// 
 			// menuItem7
 			// 
@@ -192,20 +192,20 @@ namespace PCSharpIDE
 			// MainMenu_Project_AddAction
 			// 
 			this.MainMenu_Project_AddAction.Enabled = false;
-			this.MainMenu_Project_AddAction.MenuItems.Add(this.menuItem13);
-			this.MainMenu_Project_AddAction.MenuItems.Add(this.menuItem14);
+			this.MainMenu_Project_AddAction.MenuItems.Add(this.MainMenu_Project_AddAction_Delete);
+			this.MainMenu_Project_AddAction.MenuItems.Add(this.MainMenu_Project_AddAction_Compile);
 			this.MainMenu_Project_AddAction.Text = "Add Action";
 			this.MainMenu_Project_AddAction.Click += new System.EventHandler(this.MainMenu_Project_AddAction_Click);
 			// 
-			// menuItem13
+			// MainMenu_Project_AddAction_Delete
 			// 
-			this.menuItem13.Text = "Delete file(s)";
-			this.menuItem13.Click += new System.EventHandler(this.menuItem13_Click);
+			this.MainMenu_Project_AddAction_Delete.Text = "Delete file(s)";
+			this.MainMenu_Project_AddAction_Delete.Click += new System.EventHandler(this.MainMenu_Project_AddAction_Delete_Click);
 			// 
-			// menuItem14
+			// MainMenu_Project_AddAction_Compile
 			// 
-			this.menuItem14.Text = "Compile";
-			this.menuItem14.Click += new System.EventHandler(this.menuItem14_Click);
+			this.MainMenu_Project_AddAction_Compile.Text = "Compile";
+			this.MainMenu_Project_AddAction_Compile.Click += new System.EventHandler(this.MainMenu_Project_AddAction_Compile_Click);
 			// 
 			// menuItem4
 			// 
@@ -433,7 +433,7 @@ namespace PCSharpIDE
 			}
 			else if (node.Parent is FileSet)
 			{					// For file nodes - edit text
-				menuItem5_Click(sender, e);
+				MainMenu_File_OpenSelected_Click(sender, e);
 			}
 			changed = true;
 		}
@@ -486,7 +486,7 @@ namespace PCSharpIDE
 			textBox1.Text += "Build finished";
 		}
 
-		private void menuItem5_Click(object sender, System.EventArgs e)
+		private void MainMenu_File_OpenSelected_Click(object sender, System.EventArgs e)
 		{
 			// For file nodes - edit text
 			TreeNode node = treeView1.SelectedNode;
@@ -529,13 +529,13 @@ namespace PCSharpIDE
 		private void MainMenu_File_SaveProject_Click(object sender, System.EventArgs e)
 		{
 			if (filename == null){
-				menuItem10_Click_1(null, null);
+				MainMenu_File_SaveProjectAs_Click(null, null);
 				return;
 			}
 			SaveProject();
 		}
 
-		private void menuItem6_Click(object sender, System.EventArgs e)
+		private void MainMenu_File_LoadProject_Click(object sender, System.EventArgs e)
 		{
 			FileChooseForm file = new FileChooseForm();
 			
@@ -560,7 +560,7 @@ namespace PCSharpIDE
 			items.Clear();
 			foreach(String k in Windows.Keys){
 				MenuItem i = new MenuItem();
-				i.Click += new System.EventHandler(this.menuItem10_Click);
+				i.Click += new System.EventHandler(this.MainMenu_Windows_Item_Click);
 				i.Text = k;
 				items.Add(i);
 				if (!k.Equals("Project")) {
@@ -569,7 +569,7 @@ namespace PCSharpIDE
 			}
 		}
 		
-		public void menuItem10_Click(Object sender, System.EventArgs e){
+		public void MainMenu_Windows_Item_Click(Object sender, System.EventArgs e){
 			String text = ((MenuItem)sender).Text;
 			((Form)Windows[text]).Show();
 			((Form)Windows[text]).Activate(); // Mono's Show leaves a shown window where it is
@@ -579,7 +579,7 @@ namespace PCSharpIDE
 		{
 		}
 
-		private void menuItem8_Click_1(object sender, System.EventArgs e)
+		private void MainMenu_File_OpenFile_Click(object sender, System.EventArgs e)
 		{
 			FileChooseForm file = new FileChooseForm();
 			file.Mode = FileChooseForm.FileChooseMode.fcmOpen;
@@ -611,7 +611,7 @@ namespace PCSharpIDE
 			
 		}
 
-		private void menuItem10_Click_1(object sender, System.EventArgs e)
+		private void MainMenu_File_SaveProjectAs_Click(object sender, System.EventArgs e)
 		{
 			FileChooseForm file = new FileChooseForm();
 			
@@ -636,7 +636,7 @@ namespace PCSharpIDE
 			
 		}
 
-		private void menuItem11_Click(object sender, System.EventArgs e)
+		private void MainMenu_File_NewFile_Click(object sender, System.EventArgs e)
 		{
 			SrcEditorForm srced = new SrcEditorForm();
 			srced.mainform = this;
@@ -668,7 +668,7 @@ namespace PCSharpIDE
 			}			
 		}
 
-		private void menuItem12_Click(object sender, System.EventArgs e)
+		private void MainMenu_File_NewProject_Click(object sender, System.EventArgs e)
 		{
 			if (changed) {
 				DialogResult res;
@@ -714,7 +714,7 @@ namespace PCSharpIDE
 			
 		}
 
-		private void menuItem13_Click(object sender, EventArgs e)
+		private void MainMenu_Project_AddAction_Delete_Click(object sender, EventArgs e)
 		{
 			// Create action form to edit settings for new action
 			DelActionForm actionform = new DelActionForm();
@@ -742,7 +742,7 @@ namespace PCSharpIDE
 			MainMenu_Project_DeleteSelected.Enabled = (node is ActionInfo) || (node is TargetInfo);
 		}
 
-		private void menuItem14_Click(object sender, EventArgs e)
+		private void MainMenu_Project_AddAction_Compile_Click(object sender, EventArgs e)
 		{
 			// Create action form to edit settings for new action
 			CompileActionForm actionform = new CompileActionForm();

@@ -28,9 +28,9 @@ namespace PCSharpIDE
 		/// </summary>
 		public MainForm mainform;
 		private System.Windows.Forms.TabPage Tab_Props;
-		private System.Windows.Forms.Button button3;
-		private System.Windows.Forms.Button button2;
-		private System.Windows.Forms.Button button1;
+		private System.Windows.Forms.Button Button_Edit;
+		private System.Windows.Forms.Button Button_Delete;
+		private System.Windows.Forms.Button Button_Add;
 		private System.Windows.Forms.Label label2;
 		private System.Windows.Forms.Label label4;
 		private System.Windows.Forms.TextBox Edit_PropVal;
@@ -75,9 +75,9 @@ namespace PCSharpIDE
 			this.label4 = new System.Windows.Forms.Label();
 			this.label2 = new System.Windows.Forms.Label();
 			this.Edit_PropName = new System.Windows.Forms.TextBox();
-			this.button3 = new System.Windows.Forms.Button();
-			this.button2 = new System.Windows.Forms.Button();
-			this.button1 = new System.Windows.Forms.Button();
+			this.Button_Edit = new System.Windows.Forms.Button();
+			this.Button_Delete = new System.Windows.Forms.Button();
+			this.Button_Add = new System.Windows.Forms.Button();
 			this.Edit_PropVal = new System.Windows.Forms.TextBox();
 			this.List_Props = new System.Windows.Forms.ListBox();
 			// 
@@ -148,9 +148,9 @@ namespace PCSharpIDE
 			this.Tab_Props.Controls.Add(this.label4);
 			this.Tab_Props.Controls.Add(this.label2);
 			this.Tab_Props.Controls.Add(this.Edit_PropName);
-			this.Tab_Props.Controls.Add(this.button3);
-			this.Tab_Props.Controls.Add(this.button2);
-			this.Tab_Props.Controls.Add(this.button1);
+			this.Tab_Props.Controls.Add(this.Button_Edit);
+			this.Tab_Props.Controls.Add(this.Button_Delete);
+			this.Tab_Props.Controls.Add(this.Button_Add);
 			this.Tab_Props.Controls.Add(this.Edit_PropVal);
 			this.Tab_Props.Controls.Add(this.List_Props);
 			this.Tab_Props.Location = new System.Drawing.Point(4, 4);
@@ -177,26 +177,26 @@ namespace PCSharpIDE
 			this.Edit_PropName.Size = new System.Drawing.Size(220, 20);
 			this.Edit_PropName.Text = "Edit_PropName";
 			// 
-			// button3
+			// Button_Edit
 			// 
-			this.button3.Location = new System.Drawing.Point(155, 90);
-			this.button3.Size = new System.Drawing.Size(60, 23);
-			this.button3.Text = "Edit";
-			this.button3.Click += new System.EventHandler(this.button3_Click);
+			this.Button_Edit.Location = new System.Drawing.Point(155, 90);
+			this.Button_Edit.Size = new System.Drawing.Size(60, 23);
+			this.Button_Edit.Text = "Edit";
+			this.Button_Edit.Click += new System.EventHandler(this.Button_Edit_Click);
 			// 
-			// button2
+			// Button_Delete
 			// 
-			this.button2.Location = new System.Drawing.Point(85, 90);
-			this.button2.Size = new System.Drawing.Size(60, 23);
-			this.button2.Text = "Delete";
-			this.button2.Click += new System.EventHandler(this.button2_Click);
+			this.Button_Delete.Location = new System.Drawing.Point(85, 90);
+			this.Button_Delete.Size = new System.Drawing.Size(60, 23);
+			this.Button_Delete.Text = "Delete";
+			this.Button_Delete.Click += new System.EventHandler(this.Button_Delete_Click);
 			// 
-			// button1
+			// Button_Add
 			// 
-			this.button1.Location = new System.Drawing.Point(15, 90);
-			this.button1.Size = new System.Drawing.Size(60, 23);
-			this.button1.Text = "Add";
-			this.button1.Click += new System.EventHandler(this.button1_Click);
+			this.Button_Add.Location = new System.Drawing.Point(15, 90);
+			this.Button_Add.Size = new System.Drawing.Size(60, 23);
+			this.Button_Add.Text = "Add";
+			this.Button_Add.Click += new System.EventHandler(this.Button_Add_Click);
 			// 
 			// Edit_PropVal
 			// 
@@ -342,7 +342,7 @@ namespace PCSharpIDE
 			return false;
 		}
 
-		private void button1_Click(object sender, System.EventArgs e)
+		private void Button_Add_Click(object sender, System.EventArgs e)
 		{
 			// A blank or duplicate name is ignored without any message.
 			if (Edit_PropName.Text != "")
@@ -352,13 +352,13 @@ namespace PCSharpIDE
 			}
 		}
 
-		private void button2_Click(object sender, System.EventArgs e)
+		private void Button_Delete_Click(object sender, System.EventArgs e)
 		{
 			if (List_Props.SelectedIndex != -1)
 				List_Props.Items.RemoveAt(List_Props.SelectedIndex);
 		}
 
-		private void button3_Click(object sender, System.EventArgs e)
+		private void Button_Edit_Click(object sender, System.EventArgs e)
 		{
 			// Passing the selected index lets an entry keep its own name while its value changes,
 			// but it cannot take another entry's name.

@@ -51,18 +51,18 @@ namespace PCSharpIDE
 		private bool fOverwrite = false;
 		private bool fNavMode = true;
 		private Font drawFont;
-		private MenuItem menuItem1;
+		private MenuItem Menu_Position;
 		private Brush drawBrush;
 		private int fontHeight;
 		private float w,s;
 		private MenuItem menuItem2;
-		private MenuItem menuItem3;
-		private MenuItem menuItem4;
+		private MenuItem Menu_Insert;
+		private MenuItem Menu_Navigation;
 		private int maxR, maxC;
 		private ToolBarButton toolBarButton2;
 		private ToolBarButton toolBarButton3;
 		private MenuItem menuItem5;
-		private MenuItem menuItem7;
+		private MenuItem Menu_Save;
 		private MenuItem menuItem9;
 		private MenuItem menuItem6;
 		private bool f = false;
@@ -70,8 +70,8 @@ namespace PCSharpIDE
 		public MainForm mainform;
 		private MainMenu mainMenu1;
 		private MenuItem MainMenu_Windows;
-		private MenuItem menuItem8;
-		private MenuItem menuItem10;
+		private MenuItem Menu_Close;
+		private MenuItem Menu_SaveAs;
 		private MenuItem menuItem11;
 		private bool IsSelected = false;
 		private ContextMenu contextMenu1;
@@ -324,19 +324,19 @@ namespace PCSharpIDE
 			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(SrcEditorForm));
 			this.mainMenu1 = new System.Windows.Forms.MainMenu();
 			this.menuItem5 = new System.Windows.Forms.MenuItem();
-			this.menuItem7 = new System.Windows.Forms.MenuItem();
-			this.menuItem10 = new System.Windows.Forms.MenuItem();
+			this.Menu_Save = new System.Windows.Forms.MenuItem();
+			this.Menu_SaveAs = new System.Windows.Forms.MenuItem();
 			this.menuItem11 = new System.Windows.Forms.MenuItem();
-			this.menuItem8 = new System.Windows.Forms.MenuItem();
+			this.Menu_Close = new System.Windows.Forms.MenuItem();
 			this.menuItem2 = new System.Windows.Forms.MenuItem();
 			this.Menu_Reformat = new System.Windows.Forms.MenuItem();
 			this.menuItem17 = new System.Windows.Forms.MenuItem();
 			this.menuItem16 = new System.Windows.Forms.MenuItem();
-			this.menuItem3 = new System.Windows.Forms.MenuItem();
-			this.menuItem4 = new System.Windows.Forms.MenuItem();
+			this.Menu_Insert = new System.Windows.Forms.MenuItem();
+			this.Menu_Navigation = new System.Windows.Forms.MenuItem();
 			this.MainMenu_Windows = new System.Windows.Forms.MenuItem();
 			this.menuItem9 = new System.Windows.Forms.MenuItem();
-			this.menuItem1 = new System.Windows.Forms.MenuItem();
+			this.Menu_Position = new System.Windows.Forms.MenuItem();
 			this.menuItem6 = new System.Windows.Forms.MenuItem();
 			this.imageList1 = new System.Windows.Forms.ImageList();
 			this.toolBar1 = new System.Windows.Forms.ToolBar();
@@ -354,34 +354,34 @@ namespace PCSharpIDE
 			this.mainMenu1.MenuItems.Add(this.menuItem5);
 			this.mainMenu1.MenuItems.Add(this.menuItem2);
 			this.mainMenu1.MenuItems.Add(this.MainMenu_Windows);
-			this.mainMenu1.MenuItems.Add(this.menuItem1);
+			this.mainMenu1.MenuItems.Add(this.Menu_Position);
 			// 
 			// menuItem5
 			// 
-			this.menuItem5.MenuItems.Add(this.menuItem7);
-			this.menuItem5.MenuItems.Add(this.menuItem10);
+			this.menuItem5.MenuItems.Add(this.Menu_Save);
+			this.menuItem5.MenuItems.Add(this.Menu_SaveAs);
 			this.menuItem5.MenuItems.Add(this.menuItem11);
-			this.menuItem5.MenuItems.Add(this.menuItem8);
+			this.menuItem5.MenuItems.Add(this.Menu_Close);
 			this.menuItem5.Text = "File";
 			// 
-			// menuItem7
+			// Menu_Save
 			// 
-			this.menuItem7.Text = "Save";
-			this.menuItem7.Click += new System.EventHandler(this.menuItem7_Click);
+			this.Menu_Save.Text = "Save";
+			this.Menu_Save.Click += new System.EventHandler(this.Menu_Save_Click);
 			// 
-			// menuItem10
+			// Menu_SaveAs
 			// 
-			this.menuItem10.Text = "Save As...";
-			this.menuItem10.Click += new System.EventHandler(this.menuItem10_Click);
+			this.Menu_SaveAs.Text = "Save As...";
+			this.Menu_SaveAs.Click += new System.EventHandler(this.Menu_SaveAs_Click);
 			// 
 			// menuItem11
 			// 
 			this.menuItem11.Text = "-";
 			// 
-			// menuItem8
+			// Menu_Close
 			// 
-			this.menuItem8.Text = "Close";
-			this.menuItem8.Click += new System.EventHandler(this.menuItem8_Click);
+			this.Menu_Close.Text = "Close";
+			this.Menu_Close.Click += new System.EventHandler(this.Menu_Close_Click);
 			// 
 			// menuItem2
 			// 
@@ -402,21 +402,21 @@ namespace PCSharpIDE
 			// 
 			// menuItem16
 			// 
-			this.menuItem16.MenuItems.Add(this.menuItem3);
-			this.menuItem16.MenuItems.Add(this.menuItem4);
+			this.menuItem16.MenuItems.Add(this.Menu_Insert);
+			this.menuItem16.MenuItems.Add(this.Menu_Navigation);
 			this.menuItem16.Text = "Options";
 			// 
-			// menuItem3
+			// Menu_Insert
 			// 
-			this.menuItem3.Checked = true;
-			this.menuItem3.Text = "Insert";
-			this.menuItem3.Click += new System.EventHandler(this.menuItem3_Click);
+			this.Menu_Insert.Checked = true;
+			this.Menu_Insert.Text = "Insert";
+			this.Menu_Insert.Click += new System.EventHandler(this.Menu_Insert_Click);
 			// 
-			// menuItem4
+			// Menu_Navigation
 			// 
-			this.menuItem4.Checked = true;
-			this.menuItem4.Text = "Navigation";
-			this.menuItem4.Click += new System.EventHandler(this.menuItem4_Click);
+			this.Menu_Navigation.Checked = true;
+			this.Menu_Navigation.Text = "Navigation";
+			this.Menu_Navigation.Click += new System.EventHandler(this.Menu_Navigation_Click);
 			// 
 			// MainMenu_Windows
 			// 
@@ -427,11 +427,11 @@ namespace PCSharpIDE
 			// 
 			this.menuItem9.Text = "New...";
 			// 
-			// menuItem1
+			// Menu_Position
 			// 
-			this.menuItem1.Enabled = false;
-			this.menuItem1.MenuItems.Add(this.menuItem6);
-			this.menuItem1.Text = "ttt";
+			this.Menu_Position.Enabled = false;
+			this.Menu_Position.MenuItems.Add(this.menuItem6);
+			this.Menu_Position.Text = "ttt";
 			// 
 			// menuItem6
 			// 
@@ -599,7 +599,7 @@ namespace PCSharpIDE
 			CreateCaret(GetHWnd(this),IntPtr.Zero,2,fontHeight);
 			SetCaretPos(this.ClientRectangle.Left,this.ClientRectangle.Top + 2);
 			ShowCaret(GetHWnd(this));
-			this.menuItem1.Text = "1:1";
+			this.Menu_Position.Text = "1:1";
 			this.caretR=this.caretC=0;
 			this.Invalidate();
 		}
@@ -747,7 +747,7 @@ namespace PCSharpIDE
 					{
 						this.Invalidate(new Rectangle(0,(caretR-startR)*fontHeight,this.ClientSize.Width,fontHeight));
 						SetCaretPos((int)((caretC-startC)*w+s),(caretR-startR)*fontHeight);
-						this.menuItem1.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
+						this.Menu_Position.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
 					}
 					break;
 			}
@@ -797,7 +797,7 @@ namespace PCSharpIDE
 								if (f)
 									this.Invalidate(new Rectangle(this.ClientSize.Width-3,0,3,this.ClientSize.Height));
 							}
-							this.menuItem1.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
+							this.Menu_Position.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
 						}
 					}
 					SetCaretPos((int)((caretC-startC)*w+s),(caretR-startR)*fontHeight);
@@ -839,7 +839,7 @@ namespace PCSharpIDE
 								if (f)
 									this.Invalidate(new Rectangle(this.ClientSize.Width-3,0,3,this.ClientSize.Height));
 							}
-							this.menuItem1.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
+							this.Menu_Position.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
 						}
 					}
 					SetCaretPos((int)((caretC-startC)*w+s),(caretR-startR)*fontHeight);
@@ -885,7 +885,7 @@ namespace PCSharpIDE
 								this.Invalidate();
 							}
 						}
-						this.menuItem1.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
+						this.Menu_Position.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
 					}
 					SetCaretPos((int)((caretC-startC)*w+s),(caretR-startR)*fontHeight);
 					break;
@@ -929,7 +929,7 @@ namespace PCSharpIDE
 								}
 							}
 						}
-						this.menuItem1.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
+						this.Menu_Position.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
 					}
 					SetCaretPos((int)((caretC-startC)*w+s),(caretR-startR)*fontHeight);
 					break;
@@ -941,7 +941,7 @@ namespace PCSharpIDE
 						this.Invalidate();
 					}
 					SetCaretPos((int)((caretC-startC)*w+s),(caretR-startR)*fontHeight);
-					this.menuItem1.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
+					this.Menu_Position.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
 					break;
 				case Keys.End: // end 35
 					this.caretC = ((line)this.buffer[caretR]).len;
@@ -951,7 +951,7 @@ namespace PCSharpIDE
 						this.Invalidate();
 					}
 					SetCaretPos((int)((caretC-startC)*w+s),(caretR-startR)*fontHeight);
-					this.menuItem1.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
+					this.Menu_Position.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
 					break;
 				case Keys.Enter: // enter 13
 					changed = true;
@@ -992,7 +992,7 @@ namespace PCSharpIDE
 							this.Invalidate(new Rectangle(0,(caretR-startR-1)*fontHeight,this.ClientSize.Width,this.ClientSize.Height));
 					}
 					SetCaretPos((int)((caretC-startC)*w+s),(caretR-startR)*fontHeight);
-					this.menuItem1.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
+					this.Menu_Position.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
 					break;
 				case Keys.Delete: // delete 46
 					changed = true;
@@ -1047,7 +1047,7 @@ namespace PCSharpIDE
 					}
 					this.SrcEditorForm_KeyDown(null,new KeyEventArgs(Keys.Delete));
 					SetCaretPos((int)((caretC-startC)*w+s),(caretR-startR)*fontHeight);
-					this.menuItem1.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
+					this.Menu_Position.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
 					break;
 				case Keys.Tab:
 					changed = true;
@@ -1091,7 +1091,7 @@ namespace PCSharpIDE
 					AdjustStart();
 					this.Invalidate(new Rectangle(0,(caretR-startR)*fontHeight,this.ClientSize.Width,fontHeight));
 					SetCaretPos((int)((caretC-startC)*w+s),(caretR-startR)*fontHeight);
-					this.menuItem1.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
+					this.Menu_Position.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
 					break;
 			}
 		}
@@ -1121,7 +1121,7 @@ namespace PCSharpIDE
 			{
 				this.Invalidate(new Rectangle(this.ClientSize.Width-3,0,3,this.ClientSize.Height));
 			}
-			this.menuItem1.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
+			this.Menu_Position.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
 			selEndC = caretC;
             selEndR = caretR;
             if (selEndC == selStartC && selEndR == selStartR)
@@ -1164,7 +1164,7 @@ namespace PCSharpIDE
 				}
 			}
 			SetCaretPos((int)((caretC-startC)*w+s),(caretR-startR)*fontHeight);
-			this.menuItem1.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
+			this.Menu_Position.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
             selStartC = caretC;
             selStartR = caretR;
 		}
@@ -1192,7 +1192,7 @@ namespace PCSharpIDE
 				}
 			}
 			SetCaretPos((int)((caretC-startC)*w+s),(caretR-startR)*fontHeight);
-			this.menuItem1.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
+			this.Menu_Position.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
             selEndC = caretC;
             selEndR = caretR;
 			this.Invalidate();
@@ -1214,23 +1214,23 @@ namespace PCSharpIDE
 		{
 		}
 
-		private void menuItem3_Click(object sender, System.EventArgs e)
+		private void Menu_Insert_Click(object sender, System.EventArgs e)
 		{
-			this.menuItem3.Checked = this.fOverwrite;
+			this.Menu_Insert.Checked = this.fOverwrite;
 			this.fOverwrite = !this.fOverwrite;
 		}
 
-		private void menuItem4_Click(object sender, System.EventArgs e)
+		private void Menu_Navigation_Click(object sender, System.EventArgs e)
 		{
-			this.menuItem4.Checked = !this.fNavMode;
+			this.Menu_Navigation.Checked = !this.fNavMode;
 			this.fNavMode = !this.fNavMode;
 		}
 
-		private void menuItem7_Click(object sender, System.EventArgs e)
+		private void Menu_Save_Click(object sender, System.EventArgs e)
 		{
 			if (this.filename.StartsWith("untitled"))
 			{
-				this.menuItem10_Click(null,null);
+				this.Menu_SaveAs_Click(null,null);
 				return;
 			}
 			SaveFile();
@@ -1242,17 +1242,17 @@ namespace PCSharpIDE
 			foreach(String st in this.mainform.Windows.Keys)
 			{
 				MenuItem m = new MenuItem();
-				m.Click += new System.EventHandler(this.mainform.menuItem10_Click);
+				m.Click += new System.EventHandler(this.mainform.MainMenu_Windows_Item_Click);
 				m.Text = st;
 				l1.Add(m);
 			}
 		}
-		private void menuItem8_Click(object sender, System.EventArgs e)
+		private void Menu_Close_Click(object sender, System.EventArgs e)
 		{
 			this.Close();
 		}
 
-		private void menuItem10_Click(object sender, System.EventArgs e)
+		private void Menu_SaveAs_Click(object sender, System.EventArgs e)
 		{
 			FileChooseForm dlg = new FileChooseForm();
 			dlg.filetypes = new FileChooseForm.filetype[3];
@@ -1289,7 +1289,7 @@ namespace PCSharpIDE
 				DialogResult res;			
 				if ((res=MessageBox.Show("Save changes?",this.filename, MessageBoxButtons.YesNoCancel,MessageBoxIcon.Question ,MessageBoxDefaultButton.Button1)) == DialogResult.Yes)
 				{
-					this.menuItem7_Click(null,null);
+					this.Menu_Save_Click(null,null);
 					if (this.changed)
 					{
 						e.Cancel = true;
@@ -1420,7 +1420,7 @@ namespace PCSharpIDE
             selStartC = -1;
 		    IsSelected = false;
 			SetCaretPos((int)((caretC-startC)*w+s),(caretR-startR)*fontHeight);
-			this.menuItem1.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
+			this.Menu_Position.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
 			this.Invalidate();
 		}
 
@@ -1488,7 +1488,7 @@ namespace PCSharpIDE
 			this.caretR = this.startR;
 			this.caretC = 0;
 			SetCaretPos((int)((caretC-startC)*w+s),(caretR-startR)*fontHeight);
-			this.menuItem1.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
+			this.Menu_Position.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
 			this.Invalidate();
 			dlg.Dispose();
 		}

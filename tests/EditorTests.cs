@@ -27,7 +27,7 @@ namespace PCSharpIDE.Tests
 		/// </summary>
 		SrcEditorForm NewFile(string text = "")
 		{
-			UI.Call(main, "menuItem11_Click");
+			UI.Call(main, "MainMenu_File_NewFile_Click");
 			editor = (SrcEditorForm)main.Windows["untitled" + (main.Windows.Count - 1)];
 			Type(text);
 			return editor;
@@ -65,7 +65,7 @@ namespace PCSharpIDE.Tests
 			return string.Join("\n", (string[])lines.ToArray(typeof(string)));
 		}
 
-		string Caret { get { return UI.Get<MenuItem>(editor, "menuItem1").Text; } }
+		string Caret { get { return UI.Get<MenuItem>(editor, "Menu_Position").Text; } }
 
 		/// <summary>
 		/// Mouse down at one place and up at another: (row, column) from the editor's font.
@@ -100,11 +100,11 @@ namespace PCSharpIDE.Tests
 				UI.Get<ComboBox>(f, "Combo_Type").SelectedIndex = 0;
 				UI.Get<TextBox>(f, "Edit_Name").Text = path;
 			});
-			UI.Call(main, "menuItem8_Click_1");
+			UI.Call(main, "MainMenu_File_OpenFile_Click");
 			editor = (SrcEditorForm)main.Windows[path];
 			Assert.Equal("class A\n{\n}", Text());
 			UI.OnDialog<FileChooseForm>(f => UI.Get<TextBox>(f, "Edit_Name").Text = path);
-			UI.Call(main, "menuItem8_Click_1");
+			UI.Call(main, "MainMenu_File_OpenFile_Click");
 			Assert.Equal(2, main.Windows.Count);
 		}
 
@@ -119,10 +119,10 @@ namespace PCSharpIDE.Tests
 			((FileSet)compile.Nodes[0]).AddFile(path);
 			TreeView tree = UI.Get<TreeView>(main, "treeView1");
 			tree.SelectedNode = target;
-			UI.Call(main, "menuItem5_Click");
+			UI.Call(main, "MainMenu_File_OpenSelected_Click");
 			Assert.Single(main.Windows);
 			tree.SelectedNode = compile.Nodes[0].Nodes[0];
-			UI.Call(main, "menuItem5_Click");
+			UI.Call(main, "MainMenu_File_OpenSelected_Click");
 			editor = (SrcEditorForm)main.Windows[path];
 			Assert.Equal("class A {}", Text());
 		}
@@ -181,12 +181,12 @@ namespace PCSharpIDE.Tests
 		public void Options_OverwriteAndCaretModeArrows()
 		{
 			NewFile("abc\ndef");
-			UI.Call(editor, "menuItem4_Click");
+			UI.Call(editor, "Menu_Navigation_Click");
 			Key(Keys.Up);
 			Key(Keys.Left);
 			Assert.Equal("1:3", Caret);
-			UI.Call(editor, "menuItem3_Click");
-			Assert.False(UI.Get<MenuItem>(editor, "menuItem3").Checked);
+			UI.Call(editor, "Menu_Insert_Click");
+			Assert.False(UI.Get<MenuItem>(editor, "Menu_Insert").Checked);
 			Type("XY");
 			Key(Keys.Right);
 			Key(Keys.Right);
@@ -194,8 +194,8 @@ namespace PCSharpIDE.Tests
 			Assert.Equal("abXY\ndef", Text());
 			Assert.Equal("2:2", Caret);
 
-			UI.Call(editor, "menuItem4_Click");
-			Assert.True(UI.Get<MenuItem>(editor, "menuItem4").Checked);
+			UI.Call(editor, "Menu_Navigation_Click");
+			Assert.True(UI.Get<MenuItem>(editor, "Menu_Navigation").Checked);
 			Key(Keys.Right);
 			Assert.Equal(5, UI.Get<int>(editor, "startC"));
 			Assert.Equal("2:2", Caret);
@@ -262,11 +262,11 @@ namespace PCSharpIDE.Tests
 			string path = Path.Combine(dir, "b.cs");
 			NewFile("x");
 			UI.OnDialog<FileChooseForm>(f => UI.Get<TextBox>(f, "Edit_Name").Text = path);
-			UI.Call(editor, "menuItem7_Click");
+			UI.Call(editor, "Menu_Save_Click");
 			Assert.Equal("x\n", File.ReadAllText(path));
 			Assert.Same(editor, main.Windows[path]);
 			Type("y");
-			UI.Call(editor, "menuItem7_Click");
+			UI.Call(editor, "Menu_Save_Click");
 			Assert.Equal("xy\n", File.ReadAllText(path));
 		}
 
@@ -275,17 +275,17 @@ namespace PCSharpIDE.Tests
 		{
 			string path = Write("c.cs", "c");
 			UI.OnDialog<FileChooseForm>(f => UI.Get<TextBox>(f, "Edit_Name").Text = path);
-			UI.Call(main, "menuItem8_Click_1");
+			UI.Call(main, "MainMenu_File_OpenFile_Click");
 			editor = (SrcEditorForm)main.Windows[path];
 			Type("z");
 			string asked = null;
 			UI.Answer("Cancel", t => asked = t);
-			UI.Call(editor, "menuItem8_Click");
+			UI.Call(editor, "Menu_Close_Click");
 			Assert.Equal("Save changes?", asked);
 			Assert.True(editor.Visible);
 			Assert.Same(editor, main.Windows[path]);
 			UI.Answer("Yes");
-			UI.Call(editor, "menuItem8_Click");
+			UI.Call(editor, "Menu_Close_Click");
 			Assert.Equal("zc\n", File.ReadAllText(path));
 			Assert.False(main.Windows.ContainsKey(path));
 		}
@@ -298,10 +298,10 @@ namespace PCSharpIDE.Tests
 			string told = null;
 			UI.OnDialog<FileChooseForm>(f => UI.Get<TextBox>(f, "Edit_Name").Text = path);
 			UI.Answer("OK", t => told = t);
-			UI.Call(editor, "menuItem7_Click");
+			UI.Call(editor, "Menu_Save_Click");
 			Assert.Contains("none", told);
 			UI.Answer("Yes", t => UI.Answer("OK"));
-			UI.Call(editor, "menuItem8_Click");
+			UI.Call(editor, "Menu_Close_Click");
 			Assert.True(editor.Visible);
 			Assert.Same(editor, main.Windows[path]);
 		}

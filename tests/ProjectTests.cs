@@ -78,7 +78,7 @@ namespace PCSharpIDE.Tests
 				Assert.Equal("p.csant", UI.Get<TextBox>(f, "Edit_Name").Text);
 				UI.Get<TextBox>(f, "Edit_Name").Text = "q.csant";
 			});
-			UI.Call(main, "menuItem10_Click_1");
+			UI.Call(main, "MainMenu_File_SaveProjectAs_Click");
 			Assert.Equal(Path.Combine(dir, "q.csant"), main.filename);
 			Assert.Equal(Normal(Sample), Normal(File.ReadAllText(main.filename)));
 		}
@@ -98,7 +98,7 @@ namespace PCSharpIDE.Tests
 					list.FocusedItem = list.Items[1];
 					UI.Call(f, "List_Files_ItemActivate");
 				});
-				UI.Call(main, "menuItem6_Click");
+				UI.Call(main, "MainMenu_File_LoadProject_Click");
 			} finally {
 				Directory.SetCurrentDirectory(cwd);
 			}
@@ -145,7 +145,7 @@ namespace PCSharpIDE.Tests
 			UI.Call(main, "MainMenu_Project_AddTarget_Click");
 			string asked = null;
 			UI.Answer("No", t => asked = t);
-			UI.Call(main, "menuItem12_Click");
+			UI.Call(main, "MainMenu_File_NewProject_Click");
 			Assert.Equal("Save changes?", asked);
 			Assert.Null(main.filename);
 			Assert.Equal("new project [project]", Tree.Nodes[0].Text);
@@ -171,7 +171,7 @@ namespace PCSharpIDE.Tests
 			UI.Call(main, "MainMenu_Project_AddTarget_Click");
 			UI.Answer("Yes");
 			UI.OnDialog<FileChooseForm>(f => { });
-			UI.Call(main, "menuItem12_Click");
+			UI.Call(main, "MainMenu_File_NewProject_Click");
 			Assert.Equal("test [target]", main.pinfo.Nodes[0].Text);
 			UI.Answer("Yes");
 			UI.OnDialog<FileChooseForm>(f => { });
@@ -204,17 +204,17 @@ namespace PCSharpIDE.Tests
 			main.pinfo.Nodes.Add(target);
 			Select(target);
 			UI.OnDialog<DelActionForm>(f => UI.Get<TextBox>(f, "Edit_File").Text = "");
-			UI.Call(main, "menuItem13_Click");
+			UI.Call(main, "MainMenu_Project_AddAction_Delete_Click");
 			Assert.Empty(target.Nodes);
 
 			UI.OnDialog<DelActionForm>(f => UI.Get<TextBox>(f, "Edit_File").Text = "*.exe");
-			UI.Call(main, "menuItem13_Click");
+			UI.Call(main, "MainMenu_Project_AddAction_Delete_Click");
 			UI.OnDialog<CompileActionForm>(f => {
 				UI.Get<TextBox>(f, "Edit_Output").Text = "a.exe";
 				UI.Get<TextBox>(f, "Edit_Arg").Text = "-debug";
-				UI.Call(f, "button1_Click");
+				UI.Call(f, "Button_Add_Click");
 			});
-			UI.Call(main, "menuItem14_Click");
+			UI.Call(main, "MainMenu_Project_AddAction_Compile_Click");
 			Assert.Equal("*.exe [delete]", target.Nodes[0].Text);
 			CompileAction compile = (CompileAction)target.Nodes[1];
 			Assert.Equal("a.exe [compile]", compile.Text);
@@ -232,12 +232,12 @@ namespace PCSharpIDE.Tests
 				ListBox props = UI.Get<ListBox>(f, "List_Props");
 				UI.Get<TextBox>(f, "Edit_PropName").Text = "src";
 				UI.Get<TextBox>(f, "Edit_PropVal").Text = "a";
-				UI.Call(f, "button1_Click");
+				UI.Call(f, "Button_Add_Click");
 				props.SelectedIndex = props.Items.IndexOf("src = a");
 				UI.Get<TextBox>(f, "Edit_PropVal").Text = "b";
-				UI.Call(f, "button3_Click");
+				UI.Call(f, "Button_Edit_Click");
 				props.SelectedIndex = props.Items.IndexOf("out = \\tmp\\hello");
-				UI.Call(f, "button2_Click");
+				UI.Call(f, "Button_Delete_Click");
 			});
 			UI.Call(main, "MainMenu_Project_EditSelected_Click");
 			Assert.Equal("renamed [project]", main.pinfo.Text);
@@ -269,7 +269,7 @@ namespace PCSharpIDE.Tests
 			UI.OnDialog<CompileActionForm>(f => {
 				UI.Get<TextBox>(f, "Edit_Output").Text = "y.exe";
 				UI.Get<ListBox>(f, "List_Args").SelectedIndex = 0;
-				UI.Call(f, "button2_Click");
+				UI.Call(f, "Button_Delete_Click");
 			});
 			UI.Call(main, "MainMenu_Project_EditSelected_Click");
 			Assert.Equal("y.exe [compile]", compile.Text);
@@ -278,9 +278,9 @@ namespace PCSharpIDE.Tests
 			FileSet files = (FileSet)Select(compile.Nodes[0]);
 			UI.OnDialog<FileSetForm>(f => {
 				UI.Get<ListBox>(f, "List_Files").SelectedIndex = 0;
-				UI.Call(f, "button2_Click");
+				UI.Call(f, "Button_Delete_Click");
 				UI.Get<TextBox>(f, "Edit_File").Text = "/tmp/b.cs";
-				UI.Call(f, "button1_Click");
+				UI.Call(f, "Button_Add_Click");
 			});
 			UI.Call(main, "MainMenu_Project_EditSelected_Click");
 			Assert.Equal("/tmp/b.cs", files.Nodes[0].Tag);
