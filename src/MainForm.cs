@@ -446,8 +446,8 @@ namespace PCSharpIDE
 				} catch (Exception e) {
 					
 				}
-			IntPtr sup = OpenNETCF.WinAPI.Core.CreateProcess(cmd, p);
-			OpenNETCF.WinAPI.Core.WaitForSingleObject(sup, uint.MaxValue);
+			IntPtr process = OpenNETCF.WinAPI.Core.CreateProcess(cmd, p);
+			OpenNETCF.WinAPI.Core.WaitForSingleObject(process, uint.MaxValue);
 			if (show)
 				try {
 				StreamReader sr = File.OpenText("\\temp\\bb");

@@ -50,14 +50,14 @@ namespace PCSharpIDE
             List_Outline.BeginUpdate();
             Regex re = new Regex("^\\s*(namespace \\w+|((public|private|protected)\\s+)?(static\\s+)?(final\\s+)?(virtual\\s+)?(override\\s+)?(static\\s+)?(new|\\w+)\\s+\\w+\\s*\\(\\s*([\\w.]+\\s+\\w+,?\\s*)*\\)|((public|private|protected)\\s+)?(abstract\\s+)?(sealed\\s+)?(class|interface)\\s+\\w+)");
             int lineno = 0;
-            char[] most = {' ', '\t'};
+            char[] blanks = {' ', '\t'};
             foreach(SrcEditorForm.line l in editorfrm.buffer)
             {
                 string str = new string(l.data, 0, l.len);
                 for(Match m = re.Match(str); m.Success; m = m.NextMatch())
                 {
                     GroupCollection gc = m.Groups;
-                    LVI lvi = new LVI(gc[0].Value.TrimStart(most));
+                    LVI lvi = new LVI(gc[0].Value.TrimStart(blanks));
                     lvi.tag = lineno;
                     List_Outline.Items.Add(lvi);
                 }

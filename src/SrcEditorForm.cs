@@ -65,7 +65,7 @@ namespace PCSharpIDE
 		private MenuItem Menu_Save;
 		private MenuItem menuItem9;
 		private MenuItem menuItem6;
-		private bool f = false;
+		private bool fNoScroll = false;
 		private bool changed = false;
 		public MainForm mainform;
 		private MainMenu mainMenu1;
@@ -670,14 +670,14 @@ namespace PCSharpIDE
 			if (caretC < startC || caretC >= maxC+startC)
 			{
 				startC = caretC > 0?caretC-1:0;
-				f = false;
+				fNoScroll = false;
 			}
 			if (caretR < startR || caretR >= maxR+startR)
 			{
 				startR = caretR;
-				f = false;
+				fNoScroll = false;
 			}
-			if (!f)
+			if (!fNoScroll)
 			{
 				this.Invalidate();
 				SetCaretPos((int)((caretC-startC)*w+s),(caretR-startR)*fontHeight);
@@ -686,7 +686,7 @@ namespace PCSharpIDE
 
 		private void SrcEditorForm_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
 		{
-			f = true;
+			fNoScroll = true;
             line l;
             int i,j,k;
 			switch(e.KeyChar)
@@ -739,11 +739,11 @@ namespace PCSharpIDE
 					{
 						startC++;
 						this.Invalidate();
-						f = false;
+						fNoScroll = false;
 					}
 					AdjustStart();
 					l.parse();
-					if (f)
+					if (fNoScroll)
 					{
 						this.Invalidate(new Rectangle(0,(caretR-startR)*fontHeight,this.ClientSize.Width,fontHeight));
 						SetCaretPos((int)((caretC-startC)*w+s),(caretR-startR)*fontHeight);
@@ -755,7 +755,7 @@ namespace PCSharpIDE
 
 		private void SrcEditorForm_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
-			f = true;
+			fNoScroll = true;
 			line l;
             int i,j,k;
 			switch(e.KeyCode)
@@ -783,18 +783,18 @@ namespace PCSharpIDE
 								{
 									this.startC = caretC>0?caretC-1:0;
 									this.Invalidate();
-									f = false;
+									fNoScroll = false;
 								}
 							}
 							if (this.caretR < this.startR)
 							{
 								startR--;
-								if (f)
+								if (fNoScroll)
 									this.Invalidate();
 							}
 							else
 							{
-								if (f)
+								if (fNoScroll)
 									this.Invalidate(new Rectangle(this.ClientSize.Width-3,0,3,this.ClientSize.Height));
 							}
 							this.Menu_Position.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
@@ -825,18 +825,18 @@ namespace PCSharpIDE
 								{
 									this.startC = caretC>0?caretC-1:0;
 									this.Invalidate();
-									f = false;
+									fNoScroll = false;
 								}
 							}
 							if (this.caretR >= maxR+startR)
 							{
 								startR++;
-								if (f)
+								if (fNoScroll)
 									this.Invalidate();
 							}
 							else
 							{
-								if (f)
+								if (fNoScroll)
 									this.Invalidate(new Rectangle(this.ClientSize.Width-3,0,3,this.ClientSize.Height));
 							}
 							this.Menu_Position.Text = String.Format("{0}:{1}", caretR+1, caretC+1);
@@ -861,17 +861,17 @@ namespace PCSharpIDE
 								{
 									this.startR++;
 									this.Invalidate();
-									f = false;
+									fNoScroll = false;
 								}
 								if (this.startC != 0)
 								{
 									this.startC = 0;
-									if (f)
+									if (fNoScroll)
 										this.Invalidate();
 								}
 								else
 								{
-									if (f)
+									if (fNoScroll)
 										this.Invalidate(new Rectangle(this.ClientSize.Width-3,0,3,this.ClientSize.Height));
 								}
 							}
@@ -919,12 +919,12 @@ namespace PCSharpIDE
 								{
 									this.startR--;
 									this.Invalidate();
-									f = false;
+									fNoScroll = false;
 								}
 								if (this.caretC >= maxC+this.startC)
 								{
 									this.startC = this.caretC;
-									if (f)
+									if (fNoScroll)
 										this.Invalidate();
 								}
 							}
@@ -977,18 +977,18 @@ namespace PCSharpIDE
 					if (caretR >= maxR+startR)
 					{
 						this.startR++;
-						f = false;
+						fNoScroll = false;
 						this.Invalidate();
 					}
 					if (startC != 0)
 					{
 						this.startC = 0;
-						if (f)
+						if (fNoScroll)
 							this.Invalidate();
 					}
 					else
 					{
-						if (f)
+						if (fNoScroll)
 							this.Invalidate(new Rectangle(0,(caretR-startR-1)*fontHeight,this.ClientSize.Width,this.ClientSize.Height));
 					}
 					SetCaretPos((int)((caretC-startC)*w+s),(caretR-startR)*fontHeight);
@@ -1100,7 +1100,7 @@ namespace PCSharpIDE
 		{
 			if (selStartC == -1 || e.Button != MouseButtons.Left)
 				return;
-			this.f = true;
+			this.fNoScroll = true;
 			this.caretR = e.Y/this.fontHeight+startR;
 			if (this.caretR < 0) this.caretR = 0;
 			if (this.caretR >= this.buffer.Count) this.caretR = this.buffer.Count-1;
@@ -1113,11 +1113,11 @@ namespace PCSharpIDE
 				{
 					this.startC = caretC>0?caretC-1:0;
 					this.Invalidate();
-					f = false;
+					fNoScroll = false;
 				}
 			}
 			SetCaretPos((int)((caretC-startC)*w+s),(caretR-startR)*fontHeight);
-			if (f)
+			if (fNoScroll)
 			{
 				this.Invalidate(new Rectangle(this.ClientSize.Width-3,0,3,this.ClientSize.Height));
 			}
@@ -1149,7 +1149,7 @@ namespace PCSharpIDE
 		{
 			// only the left button selects (the device had no other, and no hovering)
 			if (e.Button != MouseButtons.Left) return;
-			this.f = true;
+			this.fNoScroll = true;
 			this.caretR = e.Y/this.fontHeight+startR;
 			if (this.caretR >= this.buffer.Count) this.caretR = this.buffer.Count-1;
 			this.caretC = (int) System.Math.Round((e.X-s)/w)+this.startC;
@@ -1160,7 +1160,7 @@ namespace PCSharpIDE
 				{
 					this.startC = caretC>0?caretC-1:0;
 					this.Invalidate();
-					f = false;
+					fNoScroll = false;
 				}
 			}
 			SetCaretPos((int)((caretC-startC)*w+s),(caretR-startR)*fontHeight);
@@ -1173,7 +1173,7 @@ namespace PCSharpIDE
 		{
             if (selStartC == -1 || e.Button != MouseButtons.Left)
                 return;
-			this.f = true;
+			this.fNoScroll = true;
 			this.caretR = e.Y/this.fontHeight;
 			if (this.caretR < 0) this.caretR = 0;
 			this.caretR += startR;
@@ -1188,7 +1188,7 @@ namespace PCSharpIDE
 				{
 					this.startC = caretC>0?caretC-1:0;
 					this.Invalidate();
-					f = false;
+					fNoScroll = false;
 				}
 			}
 			SetCaretPos((int)((caretC-startC)*w+s),(caretR-startR)*fontHeight);
@@ -1340,7 +1340,7 @@ namespace PCSharpIDE
 				this.Context_Copy.Enabled = false;
 			}
 		}
-		private bool indent1(int level, ref int i, bool flag)
+		private bool IndentStatement(int level, ref int i, bool flag)
 		{
 			int skip = 0;
 			if (++i == this.buffer.Count)
@@ -1359,23 +1359,23 @@ namespace PCSharpIDE
 			String st2 = st.PadLeft(st.Length+level,' ');
 			buffer[i] = new line(st2);
 			if (st.StartsWith("if"))
-				return indent_if(level,ref i);
+				return IndentIf(level,ref i);
 			if (st.StartsWith("for") || st.StartsWith("while"))
-				return indent1(level+1,ref i,true);
+				return IndentStatement(level+1,ref i,true);
 			if (st.StartsWith("{"))
-				return indent2(level, ref i);
+				return IndentBlock(level, ref i);
 			if (skip == 1)
 				return false;
 			return true;
 		}
-		private bool indent2(int level, ref int i)
+		private bool IndentBlock(int level, ref int i)
 		{
-			while(indent1(level+1,ref i,false));
+			while(IndentStatement(level+1,ref i,false));
 			return true;
 		}
-		private bool indent_if(int level, ref int i)
+		private bool IndentIf(int level, ref int i)
 		{
-			if (!indent1(level+1,ref i, true))
+			if (!IndentStatement(level+1,ref i, true))
 				return false;
 			if (++i == this.buffer.Count) return false;
 			String st = new String(((line)buffer[i]).data,0,((line)buffer[i]).len);
@@ -1384,7 +1384,7 @@ namespace PCSharpIDE
 			{
 				String st2 = st.PadLeft(st.Length+level,' ');
 				buffer[i] = new line(st2);
-				return indent1(level+1,ref i, true);
+				return IndentStatement(level+1,ref i, true);
 			}
 			else
 			{
@@ -1395,7 +1395,7 @@ namespace PCSharpIDE
 		private void Menu_Reformat_Click(object sender, System.EventArgs e)
 		{
 			int i=-1;
-			while(indent1(0,ref i, false));
+			while(IndentStatement(0,ref i, false));
 			this.Invalidate();
 			return;
 		}
